@@ -1,0 +1,88 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using System.Data; 
+
+namespace HP_Warranty_Reporter
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public string strSerial = null;
+        public string strInput = null;
+        public string strResults = null;
+        public DataTable dtDataSet = new DataTable();
+        /// <summary>
+        /// The table columns must exist before any query adds rows.
+        /// </summary>
+        public MainWindow()
+        {
+            InitializeComponent();
+            SetUpDatabase();
+        }
+
+        private void btnQuery_Click(object sender, RoutedEventArgs e)
+        {
+            // Clears the previous query's rows so each run shows only the current list.
+            dtDataSet.Rows.Clear();
+            WarrantyImporter foo = new WarrantyImporter();
+            char NewL = (char)10;
+            string String = txtSerial.Text;
+            string[] Returned = { "", "", "", "" };
+            // The maximum counts every line, including blank ones, and the value below also
+            // advances for blank lines, so both end equal.
+            pbarProgress.Maximum = txtSerial.Text.Split(NewL).Length;
+            foreach (string Serial in String.Split(NewL))
+            {
+                if (Serial != "")
+                {
+                    string temp = foo.HPFetch(Serial);
+                    Console.WriteLine("Target: " + Serial);
+                    Returned = foo.parseHTMLHP(temp, Serial);
+                    DateTime SDate = DateTime.Parse(Returned[1]);
+                    DateTime WDate = DateTime.Parse(Returned[2]);
+                    // Both dates at the 1900 sentinel means the page yielded no dates at all.
+                    if ((SDate == DateTime.Parse("01/01/1900")) && (WDate == DateTime.Parse("01/01/1900")))
+                    { Returned[3] = "No record found!"; }
+                    dtDataSet.Rows.Add(Returned[0], SDate, WDate, Returned[3]);
+                    // The handler runs on the UI thread, so these queued updates run only after it
+                    // returns, in serial order.
+                    Dispatcher.BeginInvoke(new queryDelegate(UpdateGui), Serial);
+                }
+                pbarProgress.Value += 1;
+            }
+            dgResults.ItemsSource = dtDataSet.DefaultView;
+        }
+
+        /// <summary>
+        /// The column order must match the order of values in Rows.Add.
+        /// </summary>
+        void SetUpDatabase()
+        {
+            dtDataSet.Columns.Add("Serial", typeof(string));
+            dtDataSet.Columns.Add("ShipedDate", typeof(DateTime));
+            dtDataSet.Columns.Add("WarrantyDate", typeof(DateTime));
+            dtDataSet.Columns.Add("Model", typeof(string));
+        }
+
+        public delegate void queryDelegate(string serial);
+        private void UpdateGui(string serial)
+        {
+            // The status reads "Finished!" once the progress value has reached its maximum.
+            if (pbarProgress.Value != pbarProgress.Maximum)
+            {
+                lblStatus.Content = "Targeting: " + serial;
+            }
+            else
+            {
+                lblStatus.Content = "Finished!";
+            }
+            dgResults.ItemsSource = dtDataSet.DefaultView;
+        }
+
+
+    }
+}
