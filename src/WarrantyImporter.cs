@@ -93,11 +93,10 @@ namespace HP_Warranty_Reporter
             {
                 date = DateTime.Parse(matches[i].ToString());
                 Console.WriteLine(date);
-                // Today's date is ignored. The warranty date is also kept only if it is strictly
-                // before today, so it ends up as the latest past date on the page.
+                // Today's date is ignored.
                 if (! (date == DateTime.Today))
                 {
-                    if ((Wdate < date) && (date < CDate)) { Wdate = date; };
+                    if (Wdate < date) { Wdate = date; };
                     if (Sdate > date) { Sdate = date; };
                 }
                 
