@@ -88,7 +88,7 @@ namespace HpWarrantyServer
         {
             Uri uri = new Uri(new Uri("http://localhost/"), target);
             string serial = HttpUtility.ParseQueryString(uri.Query)["sn"] ?? "";
-            string[] row = File.ReadLines(dataFile).Skip(1).Select(line => line.Split(','))
+            string[] row = File.ReadLines(dataFile).Select(line => line.Split(','))
                 .FirstOrDefault(fields => fields[0] == serial) ?? new[] { serial, "", "", "" };
             string today = DateTime.Today.ToString("dd MMM yyyy", CultureInfo.InvariantCulture);
             return string.Format(Page, serial, today, row[1], PageDate(row[2]), PageDate(row[3]));
