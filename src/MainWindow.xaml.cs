@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -24,13 +27,15 @@ namespace HP_Warranty_Reporter
             SetUpDatabase();
         }
 
-        private void btnQuery_Click(object sender, RoutedEventArgs e)
+        private async void btnQuery_Click(object sender, RoutedEventArgs e)
         {
             // Clears the previous query's rows so each run shows only the current list.
             dtDataSet.Rows.Clear();
+            btnQuery.IsEnabled = false;
+            pbarProgress.Value = 0;
             WarrantyImporter foo = new WarrantyImporter();
             char NewL = (char)10;
-            string String = txtSerial.Text;
+            string String = txtSerial.Text.Replace("\r", "");
             string[] Returned = { "", "", "", "" };
             // The maximum counts every line, including blank ones, and the value below also
             // advances for blank lines, so both end equal.
@@ -39,22 +44,34 @@ namespace HP_Warranty_Reporter
             {
                 if (Serial != "")
                 {
-                    string temp = foo.HPFetch(Serial);
+                    // The page is fetched off the UI thread, so the window and its progress bar stay live.
+                    string temp = "";
+                    string Missing = "No record found!";
+                    try
+                    {
+                        temp = await Task.Run(() => foo.HPFetch(Serial));
+                    }
+                    catch (Exception ex) when (ex is WebException || ex is IOException)
+                    {
+                        // The page could not be fetched: the row says why, and the query goes on.
+                        Missing = ex.Message;
+                    }
                     Console.WriteLine("Target: " + Serial);
                     Returned = foo.parseHTMLHP(temp, Serial);
                     DateTime SDate = DateTime.Parse(Returned[1]);
                     DateTime WDate = DateTime.Parse(Returned[2]);
                     // Both dates at the 1900 sentinel means the page yielded no dates at all.
                     if ((SDate == DateTime.Parse("01/01/1900")) && (WDate == DateTime.Parse("01/01/1900")))
-                    { Returned[3] = "No record found!"; }
+                    { Returned[3] = Missing; }
                     dtDataSet.Rows.Add(Returned[0], SDate, WDate, Returned[3]);
-                    // The handler runs on the UI thread, so these queued updates run only after it
-                    // returns, in serial order.
+                    // Queued updates run, in serial order, while the next page is fetched or once the
+                    // handler returns.
                     Dispatcher.BeginInvoke(new queryDelegate(UpdateGui), Serial);
                 }
                 pbarProgress.Value += 1;
             }
             dgResults.ItemsSource = dtDataSet.DefaultView;
+            btnQuery.IsEnabled = true;
         }
 
         /// <summary>

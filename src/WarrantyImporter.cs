@@ -5,6 +5,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
+using System.Globalization;
 namespace HP_Warranty_Reporter
 {
     class WarrantyImporter
@@ -23,9 +24,9 @@ namespace HP_Warranty_Reporter
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
             request.Timeout = 1000000;
 
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
-            Stream resStream = response.GetResponseStream();
+            using Stream resStream = response.GetResponseStream();
 
             string tempString = null;
             int count = 0;
@@ -86,12 +87,12 @@ namespace HP_Warranty_Reporter
             DateTime date = new DateTime();
 
             // Matches dates like "05 Mar 2012": a two-digit day, a word of up to four characters,
-            // and a four-digit year.
+            // and a four-digit year. A match that is no date, such as "12 of 2013", is skipped.
             string pattern = @"\d{2} \w{1,4} \d{4}";
             MatchCollection matches = Regex.Matches(HTML, pattern);
             for (int i = 0; i < matches.Count; i++)
             {
-                date = DateTime.Parse(matches[i].ToString());
+                if (!DateTime.TryParse(matches[i].ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) { continue; }
                 Console.WriteLine(date);
                 // Today's date is ignored.
                 if (! (date == DateTime.Today))
@@ -124,10 +125,13 @@ namespace HP_Warranty_Reporter
         private static string ModelSearch(string HTML, string Begin, string End)
         {
             Console.WriteLine("Model searching: " + Begin + " " + End);
-            // The model text is taken from 39 characters past the end of Begin up to the next End.
+            // The model text is taken from 39 characters past the end of Begin up to the next End;
+            // it is empty where the page holds no Begin, or no End after it.
             // Changes to the page layout shift this offset.
-            int start = HTML.IndexOf(Begin)+Begin.Length+39;
-            int end = HTML.IndexOf(End, start);
+            int found = HTML.IndexOf(Begin);
+            int start = found+Begin.Length+39;
+            int end = (found < 0 || start > HTML.Length) ? -1 : HTML.IndexOf(End, start);
+            if (end < 0) { return ""; }
             string model = HTML.Substring(start, end - start);
             return model;
         }

@@ -31,6 +31,11 @@ namespace HP_Warranty_Reporter.Tests
                 string[] unknown = importer.parseHTMLHP(importer.HPFetch("NOSUCH0000"), "NOSUCH0000");
                 Assert.Equal(NoDate, DateTime.Parse(unknown[1]));
                 Assert.Equal(NoDate, DateTime.Parse(unknown[2]));
+
+                // A page with no product description, whose only date-like text is no date.
+                string[] bare = importer.parseHTMLHP("<html><body>Serial 12 of 2013 not found</body></html>", "NOSUCH0000");
+                Assert.Equal(NoDate, DateTime.Parse(bare[1]));
+                Assert.Equal("", bare[3]);
             }
             finally
             {
