@@ -33,23 +33,23 @@ namespace HP_Warranty_Reporter
             dtDataSet.Rows.Clear();
             btnQuery.IsEnabled = false;
             pbarProgress.Value = 0;
-            WarrantyImporter foo = new WarrantyImporter();
+            WarrantyImporter importer = new WarrantyImporter();
             char NewL = (char)10;
-            string String = txtSerial.Text.Replace("\r", "");
+            string Input = txtSerial.Text.Replace("\r", "");
             string[] Returned = { "", "", "", "" };
             // The maximum counts every line, including blank ones, and the value below also
             // advances for blank lines, so both end equal.
             pbarProgress.Maximum = txtSerial.Text.Split(NewL).Length;
-            foreach (string Serial in String.Split(NewL))
+            foreach (string Serial in Input.Split(NewL))
             {
                 if (Serial != "")
                 {
                     // The page is fetched off the UI thread, so the window and its progress bar stay live.
-                    string temp = "";
+                    string page = "";
                     string Missing = "No record found!";
                     try
                     {
-                        temp = await Task.Run(() => foo.HPFetch(Serial));
+                        page = await Task.Run(() => importer.HPFetch(Serial));
                     }
                     catch (Exception ex) when (ex is WebException || ex is IOException)
                     {
@@ -57,7 +57,7 @@ namespace HP_Warranty_Reporter
                         Missing = ex.Message;
                     }
                     Console.WriteLine("Target: " + Serial);
-                    Returned = foo.parseHTMLHP(temp, Serial);
+                    Returned = importer.parseHTMLHP(page, Serial);
                     DateTime SDate = DateTime.Parse(Returned[1]);
                     DateTime WDate = DateTime.Parse(Returned[2]);
                     // Both dates at the 1900 sentinel means the page yielded no dates at all.
