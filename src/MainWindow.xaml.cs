@@ -34,7 +34,7 @@ namespace HP_Warranty_Reporter
             btnQuery.IsEnabled = false;
             pbarProgress.Value = 0;
             WarrantyImporter importer = new WarrantyImporter();
-            char NewL = (char)10;
+            char NewL = '\n';
             string Input = txtSerial.Text.Replace("\r", "");
             string[] Returned = { "", "", "", "" };
             // The maximum counts every line, including blank ones, and the value below also
