@@ -83,7 +83,6 @@ namespace HP_Warranty_Reporter
         {
             DateTime Wdate = DateTime.Parse("1 Jan 1900");
             DateTime Sdate = DateTime.Parse("1 Jan 2099");
-            DateTime CDate = DateTime.Now.Date;
             DateTime date = new DateTime();
 
             // Matches dates like "05 Mar 2012": a two-digit day, a word of up to four characters,
