@@ -11,7 +11,7 @@ namespace HP_Warranty_Reporter.Tests
         private static readonly DateTime NoDate = new DateTime(1900, 1, 1);
 
         /// <summary>
-        /// Job 2, as btnQuery_Click joins it: HPFetch through the stand-in HP server, then parseHTMLHP.
+        /// A query as btnQuery_Click joins it: HPFetch through the stand-in HP server, then parseHTMLHP.
         /// </summary>
         [Fact]
         public void QueryReadsShipDateWarrantyDateAndModelFromTheHpPage()
@@ -59,7 +59,7 @@ namespace HP_Warranty_Reporter.Tests
         }
 
         /// <summary>
-        /// Job 3: the earliest and latest M/d/yyyy dates of a Dell page and its model.
+        /// The earliest and latest M/d/yyyy dates of a Dell page and its model.
         /// </summary>
         [Fact]
         public void DellPageGivesEarliestDateLatestDateAndModel()
